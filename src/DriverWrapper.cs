@@ -358,4 +358,10 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
         PowerCycleRequired = 3,
         Failed = 5,
     }
+
+    public enum FpgaUpdateOptionEnum
+    {
+        Nothing,
+        JTag,
+    }
 }

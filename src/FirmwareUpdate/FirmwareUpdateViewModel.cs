@@ -398,6 +398,14 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
 
         #region Public Methods
         /// <summary>
+        /// The dialog acts through its commands, so no action tag is handled here.
+        /// </summary>
+        public override bool OnAction(object action, object args)
+        {
+            return false;
+        }
+
+        /// <summary>
         /// name is the item Name taken from the button Tag. It is matched ignoring case, and only
         /// the first match is browsed. A cancelled dialog keeps the old path, and dialog errors are
         /// reported.
@@ -544,6 +552,15 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
             }
         }
 
+        /// <summary>
+        /// Automatic mode only preselects the newest catalog versions, so the selected items are
+        /// updated as in manual mode.
+        /// </summary>
+        private UpdateProgramStatus PerformAutomaticUpdate()
+        {
+            return PerformCustomUpdate();
+        }
+
         private UpdateProgramStatus PerformCustomUpdate()
         {
             // Counted first so that each item gets an equal share of the 0–100 progress range.
@@ -597,7 +614,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
 
                     do
                     {
-                        // Polls every 500 ms until the driver stops reporting InExecution.
+                        // Polls every 500 ms until the driver stops reporting InProgress.
                         Thread.Sleep(500);
 
                         int percent;
@@ -607,7 +624,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
                         // With 4 items and the third at 50%, this gives 50 + 50/4 = 62.5,
                         // truncated to 62.
                         Progress = (int) (value + (percent/(double) items));
-                    } while (status == UpdateProgramStatus.InExecution);
+                    } while (status == UpdateProgramStatus.InProgress);
 
                     value += (100.0/items);
 

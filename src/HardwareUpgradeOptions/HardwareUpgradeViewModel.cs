@@ -85,6 +85,14 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
         }
         #endregion
 
+        /// <summary>
+        /// The dialog acts through its commands, so no action tag is handled here.
+        /// </summary>
+        public override bool OnAction(object action, object args)
+        {
+            return false;
+        }
+
         #region properties
         public ObservableCollection<ModuleUpgadeOptions> Modules
         {
