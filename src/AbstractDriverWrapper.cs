@@ -185,6 +185,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
                 mCommandLog.AddComCall("Utility.ErrorQuery", new object[] { "ErrorCode", "ErrorMessage" });
                 for (int iPass = 0; iPass < MAX_ERRORS; iPass++)
                 {
+                    IviDriver.ErrorQuery(out code, out msg);
                     if (code == 0) break;
                     errorCode[count] = code;
                     errorMessage[count++] = msg;
@@ -221,7 +222,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
 
             try
             {
-                CreateDriver(resourceDescriptor, simModels[0], simulation, optional);
+                CreateDriver(resourceDescriptor, simModels.Length > 0 ? simModels[0] : string.Empty, simulation, optional);
                 if (IviDriver != null)
                 {
                     //handle simulation
@@ -247,6 +248,8 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
                         driverSetup.Append(driverSetup1);
                     }
 
+                    IviDriver.Initialize(resourceDescriptor, id, reset, driverSetup.ToString());
+
 
                     // IsOpen must be true before PostInitialize runs. A subclass can clear it
                     // there to skip the error-queue check that follows.
@@ -262,6 +265,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
                         {
                             int msgCount = 0;
                             string msg = string.Empty;
+                            IviDriver.ErrorQuery(out msgCount, out msg);
                             if (msgCount != 0)
                             {
                                 ErrorReporter.ReportError(string.Format("{0}, {1}", msgCount, msg));

@@ -12,8 +12,8 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Wrappers
         public MockDriverTriggerWrapper(string triggerName)
         {
             // The comparison ignores case, so "trig1" and "TRIG2" are analog and every other name
-            // is a backplane trigger. A null name throws.
-            Type = (triggerName.Equals("TRIG1", StringComparison.InvariantCultureIgnoreCase) || triggerName.Equals("TRIG2", StringComparison.InvariantCultureIgnoreCase))? "AnalogTrigger" : "BackplaneTrigger";
+            // is a backplane (CardToCard) trigger. A null name throws.
+            Type = (triggerName.Equals("TRIG1", StringComparison.InvariantCultureIgnoreCase) || triggerName.Equals("TRIG2", StringComparison.InvariantCultureIgnoreCase))? "AnalogTrigger" : "CardToCard";
             IntTrigger = triggerName;
 
             Direction = TriggerDirection.Input;
