@@ -83,15 +83,15 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Panels
             UpdateTarget(this.mDelayEntry.GetBindingExpression(NumericEntry.MinProperty));
             UpdateTarget(this.mDelayEntry.GetBindingExpression(NumericEntry.MaxProperty));
             UpdateTarget(this.mDelayEntry.GetBindingExpression(NumericEntry.ValueProperty));
-            UpdateTarget(mModeEntry.GetBindingExpression(Selector.SelectedIndexProperty));
-            UpdateTarget(mPolarityEntry.GetBindingExpression(Selector.SelectedIndexProperty));
-            UpdateTarget(mSourceEntry.GetBindingExpression(Selector.SelectedIndexProperty));
-            UpdateTarget(mDirectionEntry.GetBindingExpression(Selector.SelectedIndexProperty));
-            UpdateTarget(mTerminationEntry.GetBindingExpression(Selector.SelectedIndexProperty));
+            UpdateTarget(mModeEntry.GetBindingExpression(Selector.SelectedItemProperty));
+            UpdateTarget(mPolarityEntry.GetBindingExpression(Selector.SelectedItemProperty));
+            UpdateTarget(mSourceEntry.GetBindingExpression(Selector.SelectedItemProperty));
+            UpdateTarget(mDirectionEntry.GetBindingExpression(Selector.SelectedItemProperty));
+            UpdateTarget(mTerminationEntry.GetBindingExpression(Selector.SelectedItemProperty));
             // mDriveEntry is a CheckBox, not a Selector, so this lookup finds no binding and the
             // call does nothing.
             UpdateTarget(mDriveEntry.GetBindingExpression(Selector.SelectedIndexProperty));
-            UpdateTarget(mPxiSelectEntry.GetBindingExpression(Selector.SelectedIndexProperty));
+            UpdateTarget(mPxiSelectEntry.GetBindingExpression(Selector.SelectedItemProperty));
             // Only the invert check box refreshes its checked state; the other check boxes and the
             // remaining combo boxes are not refreshed here.
             UpdateTarget(mInvertEntry.GetBindingExpression(ToggleButton.IsCheckedProperty));
