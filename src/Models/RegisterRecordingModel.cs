@@ -109,49 +109,15 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                             return true;
 
                         case ActionItemTags.ButtonPrintFile:
-                            {
-                                var dlg = new SaveFileDialog
-                                {
-                                    DefaultExt = ".txt",
-                                    Filter = "Text File (.txt)|*.txt",
-                                };
-
-                                if (dlg.ShowDialog() == true)
-                                {
-                                    this.mDriver.RegisterRecordingPrint(this.Model, dlg.FileName);
-                                }
-                            }
+                            this.PrintFile();
                             return true;
 
                         case ActionItemTags.ButtonSaveFile:
-                            {
-                                var dlg = new SaveFileDialog
-                                {
-                                    DefaultExt = ".crr",
-                                    Filter = "Core Register Recording (.crr)|*.crr",
-                                };
-
-                                if (dlg.ShowDialog() == true)
-                                {
-                                    this.mDriver.RegisterRecordingSave(this.Model, dlg.FileName);
-                                }
-                            }
+                            this.SaveFile();
                             return true;
 
                         case ActionItemTags.ButtonLoadFile:
-                            {
-                                var dlg = new OpenFileDialog
-                                {
-                                    DefaultExt = ".crr",
-                                    Filter = "Core Register Recording (.crr)|*.crr",
-                                };
-
-                                if (dlg.ShowDialog() == true)
-                                {
-                                    this.mDriver.RegisterRecordingLoad(this.Model, dlg.FileName);
-                                    this.OnPropertyChanged("RecordingContents");
-                                }
-                            }
+                            this.LoadFile();
                             return true;
                     }
                 }
@@ -166,6 +132,51 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
         }
 
         #region Actions
+
+        // The file dialogs stay in methods of their own, as in FileSystemModel, so that OnAction
+        // compiles and runs where WPF's dialogs cannot be loaded.
+        private void PrintFile()
+        {
+            var dlg = new SaveFileDialog
+            {
+                DefaultExt = ".txt",
+                Filter = "Text File (.txt)|*.txt",
+            };
+
+            if (dlg.ShowDialog() == true)
+            {
+                this.mDriver.RegisterRecordingPrint(this.Model, dlg.FileName);
+            }
+        }
+
+        private void SaveFile()
+        {
+            var dlg = new SaveFileDialog
+            {
+                DefaultExt = ".crr",
+                Filter = "Core Register Recording (.crr)|*.crr",
+            };
+
+            if (dlg.ShowDialog() == true)
+            {
+                this.mDriver.RegisterRecordingSave(this.Model, dlg.FileName);
+            }
+        }
+
+        private void LoadFile()
+        {
+            var dlg = new OpenFileDialog
+            {
+                DefaultExt = ".crr",
+                Filter = "Core Register Recording (.crr)|*.crr",
+            };
+
+            if (dlg.ShowDialog() == true)
+            {
+                this.mDriver.RegisterRecordingLoad(this.Model, dlg.FileName);
+                this.OnPropertyChanged("RecordingContents");
+            }
+        }
 
         public bool Recording
         {
