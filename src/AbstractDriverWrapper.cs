@@ -250,7 +250,6 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
 
                     IviDriver.Initialize(resourceDescriptor, id, reset, driverSetup.ToString());
 
-
                     // IsOpen must be true before PostInitialize runs. A subclass can clear it
                     // there to skip the error-queue check that follows.
                     IsOpen = true;

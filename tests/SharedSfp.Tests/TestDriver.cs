@@ -172,7 +172,6 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Tests
 
         public override bool GetRegisterRecordingEnabled(string model) => Recording;
         public override void SetRegisterRecordingEnabled(string model, bool state) => Recording = state;
-        public override string RegisterRecordingContents(string model) => string.Join(";", Calls);
         public override void RegisterRecordingStall(string model, double delay) => Log(string.Format("Stall {0} {1}", model, delay));
         public override void RegisterRecordingWaitForEvent(string model, ModuleEvent which, int timeout) => Log(string.Format("WaitForEvent {0} {1} {2}", model, which, timeout));
         public override void RegisterRecordingSynchronize(string model) => Log("Synchronize " + model);
