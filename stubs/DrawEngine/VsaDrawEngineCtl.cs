@@ -5,14 +5,15 @@ using System.Windows.Media;
 
 namespace Agilent.SA.Graph.DrawEngine.Wpf
 {
-    public enum NumberType { Engineering, Fixed }
-    public enum BorderType { None, Single }
-    public enum GraphDrawType { Lines, Points }
-    public enum DrawLimitType { None, Clip }
-    public enum PointDrawType { None, Dot }
-    public enum GridDrawType { None, Solid }
-    public enum MkrShapeType { Diamond, Triangle }
-    public enum XCoordType { Real, Time }
+    // The panels set these by number; only the members they name are given names here.
+    public enum NumberType { }
+    public enum BorderType { }
+    public enum GraphDrawType { }
+    public enum DrawLimitType { }
+    public enum PointDrawType { }
+    public enum GridDrawType { }
+    public enum MkrShapeType { }
+    public enum XCoordType { }
     public enum YCoordType { Real, Imag, Magnitude, LogMagnitude }
     public enum XAxisType { Fixed, Autoscale }
     public enum YAxisType { Fixed, Autoscale }
