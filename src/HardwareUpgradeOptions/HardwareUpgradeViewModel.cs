@@ -215,7 +215,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
             {
                // ret stays false when nothing was selected, which falls through to clearing the
                // selections.
-               ret = mDriver.ApplyHardwareOptionUpgrade("M943x", options);
+               ret = mDriver.ApplyHardwareOptionUpgrade(selectedOptions[0].ModuleName, options);
             }
 
             // On success OptionsRemoved is raised and the selections are left as they are.
