@@ -302,6 +302,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
 
         public void Close()
         {
+            IsOpen = false;
             try
             {
                 IviDriver.Close();

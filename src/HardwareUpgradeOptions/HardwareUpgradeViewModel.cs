@@ -108,12 +108,18 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
                 mModules.Clear();
                 mOptions = value;
 
-                // Every item goes into this single entry. Its name, serial, host ID and visibility
-                // end up taken from the last item, and only items that have an upgrade option are
-                // added to its list.
-                var moduleInfo = new ModuleUpgadeOptions { ModulesOptions = new List<UpgradeOptionsInfo>() };
+                // Items are grouped into one entry per module, in the order the modules first
+                // appear. Only items that have an upgrade option are added to an entry's list, and
+                // its options stay shown once any of its items has one.
+                var modules = new List<ModuleUpgadeOptions>();
                 foreach (var item in this.mOptions)
                 {
+                    var moduleInfo = modules.Find(module => module.ModuleName == item.ModuleName);
+                    if (moduleInfo == null)
+                    {
+                        moduleInfo = new ModuleUpgadeOptions { ModulesOptions = new List<UpgradeOptionsInfo>() };
+                        modules.Add(moduleInfo);
+                    }
                     moduleInfo.ModuleName = item.ModuleName;
                     // Uses the same "hostId,serial" form that CopyHostId puts on the clipboard.
                     moduleInfo.HostId = HostId + "," + item.SerialNumber;
@@ -121,8 +127,11 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
 
                     if(String.IsNullOrEmpty(item.UpgradeOption))
                     {
-                        moduleInfo.OptionsVisibility = Visibility.Collapsed;
-                        moduleInfo.EmptyOptionsVisibility = Visibility.Visible;
+                        if (moduleInfo.ModulesOptions.Count == 0)
+                        {
+                            moduleInfo.OptionsVisibility = Visibility.Collapsed;
+                            moduleInfo.EmptyOptionsVisibility = Visibility.Visible;
+                        }
                     }
                     else
                     {
@@ -132,9 +141,13 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
                     }
 
                 }
-                // Added even when the new list is empty, so Modules holds exactly one entry after
-                // every set.
-                mModules.Add(moduleInfo);
+                // An empty list still leaves one blank entry, as before; entries are added only
+                // once filled.
+                if (modules.Count == 0)
+                {
+                    modules.Add(new ModuleUpgadeOptions { ModulesOptions = new List<UpgradeOptionsInfo>() });
+                }
+                modules.ForEach(mModules.Add);
 
                 OnPropertyChanged("HardwareList");
             }
@@ -204,18 +217,26 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
                     selectedOptions.Add(item);
                 }
             }
-            // Keys are option names and values are serial numbers. Two selected items with the
-            // same option make Hashtable.Add throw ArgumentException.
-            Hashtable options = new Hashtable();
+            // One table per module: keys are option names and values are serial numbers, so the
+            // same option may be selected on two modules.
+            var options = new Dictionary<string, Hashtable>();
             foreach (var item in selectedOptions)
             {
-                options.Add(item.UpgradeOption, item.SerialNumber);
+                if (!options.ContainsKey(item.ModuleName))
+                {
+                    options.Add(item.ModuleName, new Hashtable());
+                }
+                options[item.ModuleName].Add(item.UpgradeOption, item.SerialNumber);
             }
             if (options.Count > 0)
             {
                // ret stays false when nothing was selected, which falls through to clearing the
-               // selections.
-               ret = mDriver.ApplyHardwareOptionUpgrade(selectedOptions[0].ModuleName, options);
+               // selections. Each module is applied in turn; ret is true only if all succeed.
+               ret = true;
+               foreach (var module in options)
+               {
+                   ret &= mDriver.ApplyHardwareOptionUpgrade(module.Key, module.Value);
+               }
             }
 
             // On success OptionsRemoved is raised and the selections are left as they are.

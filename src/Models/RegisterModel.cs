@@ -347,7 +347,10 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                         this.LockMaskValue = 0;
                     }
                 }
-                catch { }
+                catch (Exception error)
+                {
+                    ErrorReporter.ReportError(error);
+                }
             }
 
             // Notified together at the end because RegisterSize and RegisterType are plain
@@ -455,10 +458,14 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                 var text = value.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase) ? value.Substring(2) : value;
                 try
                 {
-                    this.LockMaskValue = long.Parse(text, NumberStyles.HexNumber);
+                    var mask = long.Parse(text, NumberStyles.HexNumber);
+                    this.LockMaskValue = mask;
                     // The typed text is kept as entered, e.g. "0X00FF" stays rather than becoming
-                    // "0xff".
-                    this.mLockMaskDisplayValue = value;
+                    // "0xff", unless the mask was cut to 32 bits; then the cut mask is shown.
+                    if (this.LockMaskValue == mask)
+                    {
+                        this.mLockMaskDisplayValue = value;
+                    }
                 }
                 catch (Exception)
                 {
@@ -480,8 +487,13 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                 var text = value.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase) ? value.Substring(2) : value;
                 try
                 {
-                    this.Value = long.Parse(text, NumberStyles.HexNumber);
-                    this.mDisplayValue = value;
+                    var typed = long.Parse(text, NumberStyles.HexNumber);
+                    this.Value = typed;
+                    // A value cut to 32 bits shows as the cut value, not as the typed text.
+                    if (this.Value == typed)
+                    {
+                        this.mDisplayValue = value;
+                    }
                 }
                 catch (Exception)
                 {

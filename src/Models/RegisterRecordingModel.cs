@@ -21,6 +21,9 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
 
         private readonly List<ModuleModel> mModuleItems = new List<ModuleModel>();
 
+        // Counts starts, so a monitor left from an earlier playback can tell it is stale.
+        private volatile int mPlaybackCount;
+
         public RegisterRecordingModel(IDriverWrapper driver)
         {
             this.mDriver = driver;
@@ -92,7 +95,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                             this.OnPropertyChanged("IsPlaying");
                             // Playback end is polled on a pool thread, which clears IsPlaying when
                             // done.
-                            ThreadPool.QueueUserWorkItem(this.MonitorRecording);
+                            ThreadPool.QueueUserWorkItem(this.MonitorRecording, ++this.mPlaybackCount);
                             return true;
 
                         case ActionItemTags.ButtonStop:
@@ -284,14 +287,20 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                     }
                     Thread.Sleep(250);
                 }
+            }
+            catch (Exception error)
+            {
+                ErrorReporter.ReportError(error);
+            }
 
-                // Change notifications are raised from the pool thread.
+            // Change notifications are raised from the pool thread. A driver failure also ends
+            // playback; a monitor from an earlier start leaves the newer playback's state alone.
+            if ((int)args == this.mPlaybackCount)
+            {
                 this.IsPlaying = false;
                 this.OnPropertyChanged("IsReady");
                 this.OnPropertyChanged("IsPlaying");
             }
-            catch
-            { }
         }
 
         #endregion Playback monitor

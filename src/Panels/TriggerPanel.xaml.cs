@@ -88,12 +88,10 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Panels
             UpdateTarget(mSourceEntry.GetBindingExpression(Selector.SelectedItemProperty));
             UpdateTarget(mDirectionEntry.GetBindingExpression(Selector.SelectedItemProperty));
             UpdateTarget(mTerminationEntry.GetBindingExpression(Selector.SelectedItemProperty));
-            // mDriveEntry is a CheckBox, not a Selector, so this lookup finds no binding and the
-            // call does nothing.
-            UpdateTarget(mDriveEntry.GetBindingExpression(Selector.SelectedIndexProperty));
+            UpdateTarget(mDriveEntry.GetBindingExpression(ToggleButton.IsCheckedProperty));
             UpdateTarget(mPxiSelectEntry.GetBindingExpression(Selector.SelectedItemProperty));
-            // Only the invert check box refreshes its checked state; the other check boxes and the
-            // remaining combo boxes are not refreshed here.
+            // Only the drive and invert check boxes refresh their checked state; the other check
+            // boxes and the remaining combo boxes are not refreshed here.
             UpdateTarget(mInvertEntry.GetBindingExpression(ToggleButton.IsCheckedProperty));
         }
 
