@@ -530,8 +530,8 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
                 {
                     // Example: Size 3, StartBit 4 gives mask 0x70; field value 5 becomes 0x50 in
                     // that slot.
-                    long mask = ((1L << model.Size) - 1) << (int)model.StartBit;
-                    long updatedValue = (model.Value << (int)model.StartBit) & mask;
+                    long mask = ((1L << model.Size) - 1) << model.StartBit;
+                    long updatedValue = (model.Value << model.StartBit) & mask;
                     long currValue = this.Value & mask;
                     // Writes back only on a real change, which stops field refreshes from
                     // re-entering this handler without end.

@@ -118,34 +118,34 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Panels
             mAbusGraph.Background = new SolidColorBrush(Colors.Black);
             mAbusGraph.BorderStyle = (BorderType)(0);
             // Sets the graph to two data channels.
-            mAbusGraph.DataCount = (short)(2);
-            mAbusGraph.DebugMask = (int)(0);
+            mAbusGraph.DataCount = 2;
+            mAbusGraph.DebugMask = 0;
             mAbusGraph.DrawAltColor = Colors.Yellow;
             mAbusGraph.DrawColor = Colors.Yellow;
             mAbusGraph.DrawGraphType = (GraphDrawType)(0);
             mAbusGraph.DrawLimit = (DrawLimitType)(0);
-            mAbusGraph.DrawLineWidth = (float)(0.5);
+            mAbusGraph.DrawLineWidth = 0.5f;
             mAbusGraph.DrawPointType = (PointDrawType)(0);
             mAbusGraph.FontFamily = new System.Windows.Media.FontFamily("Microsoft Sans Serif");
-            mAbusGraph.FontSize = (double)(9);
+            mAbusGraph.FontSize = 9;
             mAbusGraph.Foreground = new SolidColorBrush(Colors.Yellow);
             mAbusGraph.GridBackColor = Colors.Black;
             mAbusGraph.GridBorderColor = Colors.Gray;
             mAbusGraph.GridColor = Colors.Gray;
-            mAbusGraph.GridBorderLineWidth = (float)(0);
+            mAbusGraph.GridBorderLineWidth = 0;
             mAbusGraph.GridXLineType = (GridDrawType)(1);
-            mAbusGraph.GridXTicks = (short)(10);
+            mAbusGraph.GridXTicks = 10;
             mAbusGraph.GridYLineType = (GridDrawType)(1);
-            mAbusGraph.GridYTicks = (short)(10);
+            mAbusGraph.GridYTicks = 10;
             mAbusGraph.MkrColor = Colors.Green;
             mAbusGraph.CMarkers.Color = Colors.Lime;
             mAbusGraph.CMarkers[0].Color = Colors.Lime;
             mAbusGraph.MkrShape = (MkrShapeType)(0);
-            mAbusGraph.MkrsLineWidth = (float)(0.5);
+            mAbusGraph.MkrsLineWidth = 0.5f;
             mAbusGraph.MkrVisible = false;
-            mAbusGraph.CScale.XDataMax = (double)(1);
-            mAbusGraph.CScale.XDataMin = (double)(-1);
-            mAbusGraph.DataXUnit = (string)(xUnits.DisplayUnits);
+            mAbusGraph.CScale.XDataMax = 1;
+            mAbusGraph.CScale.XDataMin = -1;
+            mAbusGraph.DataXUnit = xUnits.DisplayUnits;
             mAbusGraph.CScale.XCoordinate = (XCoordType)(0);
             // A dBm Y unit switches to log magnitude with the reference at the top and a -100 to 0
             // range. Any other unit stays linear.
@@ -153,18 +153,18 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Panels
             {
                 this.YCoordinateType = YCoordinateTypeEnum.LogMagnitude;
                 this.VerticalReferencePosition = VerticalReference.Top;
-                mAbusGraph.DataYUnit = (string)("V");
-                mAbusGraph.CScale.YMin = (double)(-100);
-                mAbusGraph.CScale.YMax = (double)(0);
+                mAbusGraph.DataYUnit = "V";
+                mAbusGraph.CScale.YMin = -100;
+                mAbusGraph.CScale.YMax = 0;
                 mAbusGraph.CScale.InputImpedance = 500d;
             }
             else
             {
                 this.YCoordinateType = YCoordinateTypeEnum.Real;
                 this.VerticalReferencePosition = VerticalReference.Center;
-                mAbusGraph.DataYUnit = (string)(yUnits.DisplayUnits);
-                mAbusGraph.CScale.YMin = (double)(-1);
-                mAbusGraph.CScale.YMax = (double)(1);
+                mAbusGraph.DataYUnit = yUnits.DisplayUnits;
+                mAbusGraph.CScale.YMin = -1;
+                mAbusGraph.CScale.YMax = 1;
                 mAbusGraph.CScale.YScaleFactor = 1.0;
                 
             }
