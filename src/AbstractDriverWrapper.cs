@@ -211,7 +211,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
             bool success = false;
             //create driver setup string.
             StringBuilder driverSetup = new StringBuilder();
-            StringBuilder driverSetup1 = new StringBuilder();
+            StringBuilder driverSetupOptions = new StringBuilder();
 
             // Stored before the driver is created, so the descriptor is available even if creation
             // fails.
@@ -231,21 +231,21 @@ namespace Agilent.ModularInstruments.Core.SharedSfp
                     //handle sim-models
                     if (simModels.Length > 0)
                     {
-                        if (driverSetup1.Length > 0) driverSetup1.Append(", ");
-                        driverSetup1.Append("Model=" + simModels[0]);
+                        if (driverSetupOptions.Length > 0) driverSetupOptions.Append(", ");
+                        driverSetupOptions.Append("Model=" + simModels[0]);
                     }
                     //handle options
                     if (!string.IsNullOrEmpty(optional))
                     {
-                        if (driverSetup1.Length > 0) driverSetup1.Append(", ");
-                        driverSetup1.Append(optional);
+                        if (driverSetupOptions.Length > 0) driverSetupOptions.Append(", ");
+                        driverSetupOptions.Append(optional);
                     }
 
-                    if (driverSetup1.Length > 0)
+                    if (driverSetupOptions.Length > 0)
                     {
                         if (driverSetup.Length > 0) driverSetup.Append(",");
                         driverSetup.Append("DriverSetup=");
-                        driverSetup.Append(driverSetup1);
+                        driverSetup.Append(driverSetupOptions);
                     }
 
                     IviDriver.Initialize(resourceDescriptor, id, reset, driverSetup.ToString());

@@ -38,11 +38,11 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
                 this.Selected = false;
                 this.IsAutomatic = isAutomatic;
                 this.IsPlugin = name.Contains("Plugin");
-                string[] parts1 = available.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] versions = available.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // With no versions, the list is just "No change", plus "custom" in diagnostic
                 // mode, and the item starts unselected.
-                if (parts1.Length == 0)
+                if (versions.Length == 0)
                 {
                     this.mAvailableVersions = new List<string>() { NOT_AVAILABLE };
                     SelectedVersion = NOT_AVAILABLE;
@@ -53,7 +53,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.FirmwareUpdate
                     return;
                 }
 
-                mAvailableVersions = new List<string>(parts1);
+                mAvailableVersions = new List<string>(versions);
                 // VersionCompare sorts newest first, so index 0 holds the best available version.
                 mAvailableVersions.Sort(new VersionCompare());
                 string bestAvailable = mAvailableVersions.Count > 0 ? mAvailableVersions[0] : null;

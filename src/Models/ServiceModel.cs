@@ -19,7 +19,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
 
         private ModuleModel mModule;
 
-        private const string mMultiModuleInstrument = "Multi-module Instrument";
+        private const string MULTI_MODULE_INSTRUMENT = "Multi-module Instrument";
 
         public ServiceModel(IDriverWrapper driver, bool multiModule)
         {
@@ -31,7 +31,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
             // instrument-wide flags.
             if(names.Count > 1)
             {
-                this.mModuleItems.Add(new ModuleModel(mMultiModuleInstrument));
+                this.mModuleItems.Add(new ModuleModel(MULTI_MODULE_INSTRUMENT));
             }
 
             foreach (string name in names)
@@ -128,7 +128,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.Models
         /// </summary>
         private bool IsMultiModuleInstrument(string model)
         {
-            return model.CompareTo(mMultiModuleInstrument) == 0;
+            return model.CompareTo(MULTI_MODULE_INSTRUMENT) == 0;
         }
 
         private string mServiceFlagName = "Test";
