@@ -141,8 +141,7 @@ namespace Agilent.ModularInstruments.Core.SharedSfp.HardwareUpgradeOptions
                     }
 
                 }
-                // An empty list still leaves one blank entry, as before; entries are added only
-                // once filled.
+                // An empty list leaves one blank entry; entries are added only once filled.
                 if (modules.Count == 0)
                 {
                     modules.Add(new ModuleUpgadeOptions { ModulesOptions = new List<UpgradeOptionsInfo>() });
